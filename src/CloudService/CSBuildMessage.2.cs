@@ -1,0 +1,4 @@
+namespace RenbeLia.CloudService {
+public partial class CSBuildMessage {
+}
+}
