@@ -7,7 +7,6 @@ using Windows.Foundation.Collections;
 using Windows.Foundation;
 using NLog;
 using Microsoft.Win32;
-using RenbeLia.PROVISION;
 
 namespace RenbeLia.MBN
 {
@@ -82,8 +81,8 @@ namespace RenbeLia.MBN
                 }
             }
 
-            MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05A-4418-11DD-90ED-001C257CCFF1"))) as MbnApi.IMbnConnectionProfileManager);
-            MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05B-4418-11DD-90ED-001C257CCFF1"))) as MbnApi.IMbnInterfaceManager);
+            MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)(new MbnApi.MbnConnectionProfileManager() as MbnApi.IMbnConnectionProfileManager);
+            MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)(new MbnApi.MbnInterfaceManager() as MbnApi.IMbnInterfaceManager);
             MbnApi.IMbnInterface iMbnInterface = iMbnInterfaceMgr.GetInterface(adapter_id);
             MbnApi.IMbnSubscriberInformation imbnSubInfo = iMbnInterface.GetSubscriberInformation();
 
@@ -339,7 +338,7 @@ namespace RenbeLia.MBN
         {
             try
             {
-                MbnApi.IMbnConnectionManager connM = (MbnApi.IMbnConnectionManager)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05C-4418-11DD-90ED-001C257CCFF1")))); /* Connection manager */
+                MbnApi.IMbnConnectionManager connM = (MbnApi.IMbnConnectionManager)(new MbnApi.MbnConnectionManager()); /* Connection manager */
                 MbnApi.IMbnConnection[] connections = connM.GetConnections() as MbnApi.IMbnConnection[];
 
                 // The first connection whose InterfaceID matches adapter_id exactly (ordinal
@@ -610,9 +609,9 @@ namespace RenbeLia.MBN
             try
             {
                 MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)
-                                                                (Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05A-4418-11DD-90ED-001C257CCFF1"))) as MbnApi.IMbnConnectionProfileManager);
+                                                                (new MbnApi.MbnConnectionProfileManager() as MbnApi.IMbnConnectionProfileManager);
                 MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)
-                                                                (Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05B-4418-11DD-90ED-001C257CCFF1"))) as MbnApi.IMbnInterfaceManager);
+                                                                (new MbnApi.MbnInterfaceManager() as MbnApi.IMbnInterfaceManager);
                 MbnApi.IMbnInterface[] mbnInterfaces = (MbnApi.IMbnInterface[])(iMbnInterfaceMgr.GetInterfaces());
                 foreach (CONNECTION_PROFILES profile in _PROFILEs)
                 {
@@ -654,8 +653,8 @@ namespace RenbeLia.MBN
 
             try
             {
-                MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05A-4418-11DD-90ED-001C257CCFF1"))) as MbnApi.IMbnConnectionProfileManager);
-                MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05B-4418-11DD-90ED-001C257CCFF1"))) as MbnApi.IMbnInterfaceManager);
+                MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)(new MbnApi.MbnConnectionProfileManager() as MbnApi.IMbnConnectionProfileManager);
+                MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)(new MbnApi.MbnInterfaceManager() as MbnApi.IMbnInterfaceManager);
                 MbnApi.IMbnInterface[] mbnInterfaces = (MbnApi.IMbnInterface[])(iMbnInterfaceMgr.GetInterfaces());
 
                 // Only the first interface returned is processed, because both outcomes inside the
@@ -764,7 +763,7 @@ namespace RenbeLia.MBN
                 {
                     // The CLSID is the same connection manager used in update_adaptor. A null from
                     // GetConnections returns NONE with profile left empty.
-                    MbnApi.IMbnConnectionManager connM = (MbnApi.MbnConnectionManager)(Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("BDFEE05C-4418-11DD-90ED-001C257CCFF1")))) as MbnApi.IMbnConnectionManager; /* Connection manager */
+                    MbnApi.IMbnConnectionManager connM = (MbnApi.MbnConnectionManager)(new MbnApi.MbnConnectionManager()) as MbnApi.IMbnConnectionManager; /* Connection manager */
                     MbnApi.IMbnConnection[] connections = connM.GetConnections() as MbnApi.IMbnConnection[];
                     if (null == connections)
                         return result;

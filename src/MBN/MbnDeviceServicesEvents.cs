@@ -1,5 +1,4 @@
 using MbnApi;
-using MbnConstants;
 using System;
 using System.Runtime.InteropServices;
 using NLog;

@@ -1,4 +1,3 @@
-using MbnConstants;
 using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
