@@ -7,6 +7,18 @@ namespace RenbeLia.QMI
 {
     public static class QMIUtils
     {
+        /// <summary>Status of the project's QMI calls: 0 is success, anything else an error.</summary>
+        public const int QMI_SUCCESS = 0;
+        public const int QMI_ERROR = 1;
+        /// <summary>The result code of a reply's result TLV (0x02) that means success.</summary>
+        public const int QMI_RESULT_SUCCESS = 0;
+
+        /// <summary>Completion status of a device-service command.</summary>
+        public enum EnumStatus
+        {
+            QMI_ERR_NONE = 0,
+        }
+
     	public class QMI_RESP_FORMAT
 	    {
 	    	public struct qmi_mux_hdr_s

@@ -168,7 +168,7 @@ namespace RenbeLia.QMI
         void myTimer_run(object source, ElapsedEventArgs e)
         {
             OpenCommandSession_resp = OpenCommandSession.close();
-            if (OpenCommandSession_resp.status == MbnOpenCommandSession.EproStatus.EnumStatus.QMI_ERR_NONE)
+            if (OpenCommandSession_resp.status == ENUM_ERROR_REASON.NONE)
             {
                 if (!DoWait(1000, true))
                 {
@@ -179,7 +179,7 @@ namespace RenbeLia.QMI
             {
                 logger.Info(string.Format("Force QMI close old seesion = {0}", old_interfaceID));
                 OpenCommandSession_resp = OpenCommandSession.close(old_interfaceID);
-                if (OpenCommandSession_resp.status == MbnOpenCommandSession.EproStatus.EnumStatus.QMI_ERR_NONE)
+                if (OpenCommandSession_resp.status == ENUM_ERROR_REASON.NONE)
                 {
                     if (!DoWait(1000, true))
                     {
@@ -188,7 +188,7 @@ namespace RenbeLia.QMI
                 }
             }
             OpenCommandSession_resp = OpenCommandSession.Reflash();
-            if (OpenCommandSession_resp.status != MbnOpenCommandSession.EproStatus.EnumStatus.QMI_ERR_NONE)
+            if (OpenCommandSession_resp.status != ENUM_ERROR_REASON.NONE)
             {
                 logger.Info("QMI open seesion fail");
                 return;
@@ -568,9 +568,9 @@ namespace RenbeLia.QMI
                 if (_QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.status == 0)
                 {
                     SCC1_rsrq = _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.rsrq;
-                    SCC1_snr = _QMI_NAS_GET_SIG_INFO.snr;
-                    SCC1_rxpower = _QMI_NAS_GET_SIG_INFO.rxpower;
-                    SCC1_rsrp = _QMI_NAS_GET_SIG_INFO.rsrp;
+                    SCC1_snr = _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.snr;
+                    SCC1_rxpower = _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.rxpower;
+                    SCC1_rsrp = _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.rsrp;
 
                 }
                 return ret;

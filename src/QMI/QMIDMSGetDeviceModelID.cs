@@ -1,0 +1,64 @@
+using MbnApi;
+using RenbeLia.MBN;
+using System;
+using System.Text;
+using static RenbeLia.QMI.QMIUtils;
+
+namespace RenbeLia.QMI
+{
+    /// <summary>
+    /// Requests the device model id from the DMS service.
+    /// </summary>
+    public static class QMIDMSGetDeviceModelID
+    {
+        private static byte[] qmi_mux_header = { 0x01, 0x0C, 0x00, 0x00, 0x02, 0x01 };
+        private static byte[] qmi_service_header = { 0x00, 0x01, 0x00 };
+        private static byte[] qmi_message = { 0x22, 0x00, 0x00, 0x00 };
+
+        public static ENUM_ERROR_REASON Req(IMbnDeviceService m_mbnDeviceService, byte cid, out uint nRequestID)
+        {
+            byte[] ctlGetTransactionId = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
+
+            Buffer.BlockCopy(qmi_mux_header, 0, ctlGetTransactionId, 0, qmi_mux_header.Length);
+            Buffer.BlockCopy(qmi_service_header, 0, ctlGetTransactionId, qmi_mux_header.Length, qmi_service_header.Length);
+            Buffer.BlockCopy(qmi_message, 0, ctlGetTransactionId, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
+
+            ctlGetTransactionId[5] = cid;
+
+            return MbnSetCommand.invoke(m_mbnDeviceService, ctlGetTransactionId, out nRequestID);
+        }
+
+        public struct qmi_resp_value
+        {
+            public int status;
+            public string device_model_id;
+        }
+
+        public static qmi_resp_value Resp(QMISetCommand __setcommand)
+        {
+            QMI_RESP_FORMAT qmi_in = __setcommand.getdataArray();
+
+            qmi_resp_value result = new qmi_resp_value();
+            result.status = QMI_SUCCESS;
+            result.device_model_id = "";
+
+            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == 0x02);
+
+            if (result_tlv.type != 0x02 || BitConverter.ToUInt16(result_tlv.data, 0) != QMI_RESULT_SUCCESS)
+            {
+                result.status = QMI_ERROR;
+                return result;
+            }
+
+            // The mandatory TLV 0x01 carries the text in ASCII.
+            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == 0x01);
+
+            if (result_tlv.type == 0x01)
+            {
+                result.device_model_id = Encoding.ASCII.GetString(result_tlv.data);
+            }
+
+            return result;
+        }
+    }
+}
