@@ -54,7 +54,6 @@ namespace RenbeLia
             MbnInterfaceEvents interfaceEvents = new MbnInterfaceEvents();
             interfaceEvents.Invoke(interfaceMgr);
             interfaceEvents.SetOnReadyStateChangeCallback(i => logger.Info("Ready state {0}", i.GetReadyState()));
-            interfaceEvents.SetScanNetworkCompleteCallback((i, requestID, status) => logger.Info("Scan {0} complete: {1}", requestID, status));
             new MbnRadioEvents().Invoke(interfaceMgr);
 
             qmiTask.invoke("");
