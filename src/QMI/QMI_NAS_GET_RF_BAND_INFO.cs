@@ -71,7 +71,7 @@ namespace RenbeLia.QMI
 
             result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == RF_Band_Information_List_type);
 
-            if (result_tlv.type == RF_Band_Information_List_type)
+            if (result_tlv.type == RF_Band_Information_List_type && result_tlv.data[0] > 0)
             {
                 // Offset 2 skips bytes 0..1 of the list TLV; only the first entry's band is taken,
                 // and 0 means none was reported.

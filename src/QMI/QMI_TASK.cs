@@ -18,6 +18,7 @@ namespace RenbeLia.QMI
         private EventWaitHandle waitHandle;
         MbnDeviceServicesManager m_mbnDeviceServicesMgr;
         uint RequestID;
+        uint? openedRequestID;
         bool isReady;
         public byte dms_cid = (byte)0xFF;
         public byte nas_cid = (byte)0xFF;
@@ -208,7 +209,11 @@ namespace RenbeLia.QMI
         private bool DoWait(int timeout, bool leaveContext)
         {
             waitHandle.Reset();
-            return waitHandle.WaitOne(timeout, leaveContext);
+            // A completion that came before this wait, or before its request id was known, is
+            // taken from what the handlers recorded rather than waited for.
+            bool done = getQMISetCommand(RequestID) != null || openedRequestID == OpenCommandSession_resp.nRequestID || waitHandle.WaitOne(timeout, leaveContext);
+            openedRequestID = null;
+            return done;
         }
         #endregion
         #region QMICTLGetClientId
@@ -651,6 +656,7 @@ namespace RenbeLia.QMI
         public void OnOpenCommandSessionCompleteEvent(int status, uint _requestID)
         {
             Console.WriteLine("OnOpenCommandSessionCompleteEvent : QMItask");
+            openedRequestID = _requestID;
             if (_requestID == OpenCommandSession_resp.nRequestID)
             {
                 waitHandle.Set();
@@ -719,7 +725,7 @@ namespace RenbeLia.QMI
                 if (uint.TryParse(cellid, System.Globalization.NumberStyles.HexNumber,
                     System.Globalization.CultureInfo.InvariantCulture, out value))
                 {
-                    cellid = value.ToString();
+                    return value.ToString();
                 }
             }
             return cellid;

@@ -45,6 +45,8 @@ namespace MbnApi
         public double txBytesPerSecond;
         public double rxBytesPerSecond;
         public QmiValues qmi = new QmiValues();
+        /// <summary>Completions come before the call that asked for them returns, as from a device that outruns its caller.</summary>
+        public bool answersAtOnce;
 
         [JsonIgnore] public DateTime lastScan = DateTime.MinValue;
         [JsonIgnore] public bool commandSessionOpen;
@@ -153,10 +155,20 @@ namespace MbnApi
 
         /// <summary>
         /// Runs the change on another thread a little after the call that asked for it has
-        /// returned, then gives the event to every sink advised for T, as a device does.
+        /// returned (at once when answersAtOnce), then gives the event to every sink advised for T,
+        /// as a device does.
         /// </summary>
         public void Later<T>(Action change, Action<T> raise) where T : class
         {
+            if (answersAtOnce)
+            {
+                lock (this)
+                {
+                    change?.Invoke();
+                }
+                Raise(raise);
+                return;
+            }
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 Thread.Sleep(150);

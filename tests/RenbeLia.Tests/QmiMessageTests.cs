@@ -78,6 +78,7 @@ namespace RenbeLia.Tests
             Assert.Equal(0u, status.uim1_slot_status);
             Assert.Equal(1u, status.uim2_slot_status);
             Assert.Equal(0, QMI_UIM_SWITCH_SLOT.Resp(Reply(0x0B, 0x46, 0)).status);
+            Assert.Equal(0, QMI_NAS_GET_RF_BAND_INFO.Resp(Reply(3, 0x31, 0, Tlv(0x01, 0))).band);
 
             Assert.Equal(QMIUtils.QMI_ERROR, QMICTLGetClientId.Resp(Reply(0, 0x22, 1)).status);
             Assert.Equal(QMIUtils.QMI_ERROR, QMIDMSGetDeviceModelID.Resp(Reply(2, 0x22, 1)).status);

@@ -35,6 +35,7 @@ namespace RenbeLia.Tests
             Assert.Equal("80ABCDEF", task.getESN(true));
             Assert.Equal("A1000012345678", task.getMEID(false));
             Assert.Equal("27440068", task.getcellid(true));
+            Assert.Equal("27440068", task.getcellid(false));
             Assert.Equal(4660u, task.gettac(false));
             Assert.Equal("B3", task.getBand(true));
             Assert.True(task.getCA(true));
@@ -52,6 +53,14 @@ namespace RenbeLia.Tests
 
             modem.qmi.carrierAggregation = false;
             Assert.False(task.getCA(true));
+        }
+
+        [Fact]
+        public void TaskTakesRepliesThatComeBeforeItWaits()
+        {
+            StandIn.Fresh().answersAtOnce = true;
+            QMI_TASK task = StartTask();
+            Assert.Equal("WM-7400", task.getModuleName(true));
         }
 
         [Fact]
