@@ -123,21 +123,21 @@ namespace RenbeLia.MBN
             /// </summary>
             public void SetConnectCompleteCallback(Action<IMbnConnection> x)
             {
-                if (OnConnectCompleteCBK == null)
+                if (OnConnectCompleteCBK == null && x != null)
                     OnConnectCompleteCBK = new Action<IMbnConnection>(x);
                 if (x == null)
                     OnConnectCompleteCBK = null;
             }
             public void SetDisconnectCompleteCallback(Action<IMbnConnection> x)
             {
-                if (OnDisconnectCompleteCBK == null)
+                if (OnDisconnectCompleteCBK == null && x != null)
                     OnDisconnectCompleteCBK = new Action<IMbnConnection>(x);
                 if (x == null)
                     OnDisconnectCompleteCBK = null;
             }
             public void setConnectStateChangeCallback(Action<IMbnConnection> x)
             {
-                if (OnConnectStateChangeCBK == null)
+                if (OnConnectStateChangeCBK == null && x != null)
                     OnConnectStateChangeCBK = new Action<IMbnConnection>(x);
                 if (x == null)
                     OnConnectStateChangeCBK = null;

@@ -104,10 +104,8 @@ namespace RenbeLia.MBN
             /// </summary>
             public void SetOnOpenCommandSessionCompleteCallback(Action<IMbnDeviceService, int, uint> x)
             {
-                if (OnOpenCommandSessionCompleteCallback == null)
+                if (OnOpenCommandSessionCompleteCallback == null && x != null)
                 {
-                    // Null is checked after x.Invoke is bound, and binding Invoke on a null
-                    // delegate throws, so passing null while no callback is set throws.
                     this.OnOpenCommandSessionCompleteCallback = x.Invoke;
                 }
 
@@ -119,7 +117,7 @@ namespace RenbeLia.MBN
 
             public void SetOnSetCommandCompleteCallback(Action<IMbnDeviceService, uint, Array, int, uint> x)
             {
-                if (OnSetCommandCompleteCallback == null)
+                if (OnSetCommandCompleteCallback == null && x != null)
                 {
                     this.OnSetCommandCompleteCallback = x.Invoke;
                 }

@@ -51,13 +51,11 @@ namespace RenbeLia.MBN
                 else
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;
+                    return _resp;
                 }
 
                 string strSubInfo = "";
                 strSubInfo += string.Format("InterfaceID: {0}", InterfaceID) + Environment.NewLine;
-                // This line runs even when the interface lookup failed, so on a first call
-                // imbnSubInfo is still null and the resulting exception ends in
-                // ERR_TRY_CATCH_EXCEPTION instead of ERR_NULL_POINT.
                 strSubInfo += string.Format("SimIccID: {0}", _resp.imbnSubInfo.SimIccID) + Environment.NewLine;
                 strSubInfo += string.Format("SubscriberID: {0}", _resp.imbnSubInfo.SubscriberID) + Environment.NewLine;
                 strSubInfo += "Telephone Number(s): ";

@@ -145,10 +145,19 @@ namespace MbnApi
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         string GetProviderID();
         /// <summary>
+        /// Each gap holds the vtable slot of one method not declared here: provider name, roaming
+        /// text and available data classes, then the registration and packet attach network errors.
+        /// </summary>
+        void _VtblGap1_1();
+        void _VtblGap2_1();
+        void _VtblGap3_1();
+        /// <summary>
         /// The value is a bit set of MBN_DATA_CLASS flags, so it stays a uint rather than the enum.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         uint GetCurrentDataClass();
+        void _VtblGap4_1();
+        void _VtblGap5_1();
         /// <summary>
         /// The call returns before the mode is applied; completion arrives in
         /// OnSetRegisterModeComplete under the same request id.

@@ -47,19 +47,13 @@ namespace RenbeLia.MBN
 
             public void OnReadyStateChange(IMbnInterface imbnInterface)
             {
-                if (OnReadyStateChangeCBK != null)
-                {
-                    OnReadyStateChangeCBK(imbnInterface);
-                }
+                OnReadyStateChangeCBK?.Invoke(imbnInterface);
             }
 
             public void OnScanNetworkComplete(IMbnInterface imbnInterface, uint requestID, int status)
             {
 
-                if (OnScanNetworkCompleteCBK != null)
-                {
-                    OnScanNetworkCompleteCBK(imbnInterface, requestID, status);
-                }
+                OnScanNetworkCompleteCBK?.Invoke(imbnInterface, requestID, status);
             }
 
             public void OnSetPreferredProvidersComplete(IMbnInterface imbnInterface, uint requestID, int status)

@@ -62,7 +62,7 @@ namespace RenbeLia.MBN
             /// <param name="x">callback information</param>
             public void SetModuleRemoveCallback(Action<IMbnInterface> x)
             {
-                if (this.onModuleRemoveCBK == null)
+                if (this.onModuleRemoveCBK == null && x != null)
                 {
                     this.onModuleRemoveCBK = x.Invoke;
                 }
@@ -79,7 +79,7 @@ namespace RenbeLia.MBN
             /// <param name="x">callback information</param>
             public void SetModuleInsertCallback(Action<IMbnInterface> x)
             {
-                if (this.onModuleInsertCBK == null)
+                if (this.onModuleInsertCBK == null && x != null)
                 {
                     this.onModuleInsertCBK = x.Invoke;
                 }
@@ -96,7 +96,7 @@ namespace RenbeLia.MBN
             /// <param name="x">callback information</param>
             public void settestCallback(Action<int> x)
             {
-                if (this.testCBK == null)
+                if (this.testCBK == null && x != null)
                 {
                     this.testCBK = x.Invoke;
                 }

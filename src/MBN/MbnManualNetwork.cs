@@ -59,8 +59,8 @@ namespace RenbeLia.MBN
                 return enumRe; //busy
             }
 
-            // The state is set before the call, so a failed lookup that returns null leaves
-            // SCANNING with no request issued until AllowNextScan is called.
+            // The state is set before the call; a failed lookup that returns null ends in ERROR,
+            // as a failed call does.
             RequestID_scan = 0;
             doing = ENUM_MN.SCANNING;
             try
@@ -70,6 +70,11 @@ namespace RenbeLia.MBN
                 {
                     mi.ScanNetwork(out RequestID_scan);
                     CellularLog.Log(CellularLog.LoglevelEnum.INFO, "Start ScanNetwork");
+                }
+                else
+                {
+                    doing = ENUM_MN.ERROR;
+                    enumRe = ENUM_ERROR_REASON.ERR_NULL_POINT;
                 }
             }
             catch (Exception e)
@@ -117,7 +122,7 @@ namespace RenbeLia.MBN
                             if (enumTech.HasFlag(MBN_DATA_CLASS.MBN_DATA_CLASS_LTE))
                                 strTech += "LTE";
                             if (enumTech.HasFlag(MBN_DATA_CLASS.MBN_DATA_CLASS_HSUPA) || enumTech.HasFlag(MBN_DATA_CLASS.MBN_DATA_CLASS_HSDPA) || enumTech.HasFlag(MBN_DATA_CLASS.MBN_DATA_CLASS_UMTS))
-                                strTech += ", 3G";
+                                strTech += strTech == "" ? "3G" : ", 3G";
                             if (strTech != "")
                                 datalist.Add(new ScanResult(x, MBN_REGISTER_MODE.MBN_REGISTER_MODE_MANUAL, strTech));
                         }
@@ -166,6 +171,11 @@ namespace RenbeLia.MBN
                         else
                             ireg.SetRegisterMode(x.RegisterMode, x.provider.providerID, x.provider.dataClass, out RequestID_set);
                     }
+                }
+                if (!(mi is IMbnRegistration))
+                {
+                    doing = ENUM_MN.ERROR;
+                    enumRe = ENUM_ERROR_REASON.ERR_NULL_POINT;
                 }
             }
             catch (Exception)

@@ -112,7 +112,7 @@ namespace RenbeLia.MBN
             /// </summary>
             public void setOnSetRegisterModeComplete(Action<IMbnRegistration, uint, int> x)
             {
-                if (OnSetRegisterModeCompleteCBK == null)
+                if (OnSetRegisterModeCompleteCBK == null && x != null)
                     OnSetRegisterModeCompleteCBK = new Action<IMbnRegistration, uint, int>(x);
                 if (x == null)
                     OnSetRegisterModeCompleteCBK = null;

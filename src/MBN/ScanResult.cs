@@ -4,7 +4,7 @@ namespace RenbeLia.MBN
 {
     /// <summary>
     /// One entry of MbnManualNetwork.GetVisibleProviders: a provider, the register mode that
-    /// selects it, and its technology label ("LTE", ", 3G" or "LTE, 3G"; empty for automatic).
+    /// selects it, and its technology label ("LTE", "3G" or "LTE, 3G"; empty for automatic).
     /// </summary>
     public class ScanResult
     {

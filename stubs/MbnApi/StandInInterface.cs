@@ -66,6 +66,17 @@ namespace MbnApi
             }, s => s.OnSetRegisterModeComplete(this, id, status));
         }
 
+        // Slots of the registration methods the project does not declare: nothing calls them.
+        void IMbnRegistration._VtblGap1_1() => throw new NotSupportedException();
+
+        void IMbnRegistration._VtblGap2_1() => throw new NotSupportedException();
+
+        void IMbnRegistration._VtblGap3_1() => throw new NotSupportedException();
+
+        void IMbnRegistration._VtblGap4_1() => throw new NotSupportedException();
+
+        void IMbnRegistration._VtblGap5_1() => throw new NotSupportedException();
+
         public MBN_RADIO SoftwareRadioState => modem.softwareRadio;
 
         public MBN_RADIO HardwareRadioState => modem.hardwareRadio;

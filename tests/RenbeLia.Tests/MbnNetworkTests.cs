@@ -3,6 +3,7 @@ using RenbeLia.MBN;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace RenbeLia.Tests
@@ -27,7 +28,7 @@ namespace RenbeLia.Tests
             List<ScanResult> found = network.GetVisibleProviders(out uint age);
             Assert.InRange(age, 0u, 10u);
             Assert.Equal(MBN_REGISTER_MODE.MBN_REGISTER_MODE_AUTOMATIC, found[0].RegisterMode);
-            Assert.Equal(new[] { "310410:LTE, 3G", "310260:LTE", "311480:, 3G" },
+            Assert.Equal(new[] { "310410:LTE, 3G", "310260:LTE", "311480:3G" },
                          found.Skip(1).Select(r => r.provider.providerID + ":" + r.technology));
             Assert.All(found.Skip(1), r => Assert.Equal(MBN_REGISTER_MODE.MBN_REGISTER_MODE_MANUAL, r.RegisterMode));
         }
@@ -40,8 +41,11 @@ namespace RenbeLia.Tests
             MbnManualNetwork network = new MbnManualNetwork(mgr, StandIn.Id);
             MbnRegistrationEvents events = new MbnRegistrationEvents();
             Assert.Equal(0, events.Invoke(mgr));
+            events.setOnSetRegisterModeComplete(null);
             events.setOnSetRegisterModeComplete(network.OnSetRegisterModeComplete);
             MbnGetRegisterState reg = new MbnGetRegisterState(mgr, StandIn.Id);
+            // Native vtable slots, IUnknown's three first: GetCurrentDataClass is 9, SetRegisterMode 12.
+            Assert.Equal(new[] { 9, 12 }, new[] { "GetCurrentDataClass", "SetRegisterMode" }.Select(m => Marshal.GetComSlotForMethodInfo(typeof(IMbnRegistration).GetMethod(m))));
 
             ScanResult other = network.GetVisibleProviders(out uint _).Single(r => r.provider.providerID == "310260");
             Assert.Equal(ENUM_ERROR_REASON.NONE, network.SetRegisterMode(other));
@@ -58,6 +62,11 @@ namespace RenbeLia.Tests
             ScanResult unknown = new ScanResult(new MBN_PROVIDER { providerID = "999999" }, MBN_REGISTER_MODE.MBN_REGISTER_MODE_MANUAL, "LTE");
             network.SetRegisterMode(unknown);
             Assert.True(StandIn.WaitFor(() => network.getStatus() == -1));
+
+            MbnManualNetwork absent = new MbnManualNetwork(mgr, "{00000000-0000-0000-0000-000000000000}");
+            Assert.Equal(ENUM_ERROR_REASON.ERR_NULL_POINT, absent.Scan());
+            Assert.Equal(ENUM_ERROR_REASON.ERR_NULL_POINT, absent.SetRegisterMode(unknown));
+            Assert.Equal(-1, absent.getStatus());
         }
 
         [Fact]
@@ -72,6 +81,7 @@ namespace RenbeLia.Tests
             MbnConnectionEvents connEvents = new MbnConnectionEvents();
             Assert.Equal(0, connEvents.Invoke(conn));
             Assert.Equal((int)ENUM_ERROR_REASON.ERR_HAS_ALREADY_EXISTED, connEvents.Invoke(conn));
+            connEvents.SetConnectCompleteCallback(null);
             connEvents.SetConnectCompleteCallback(c => note("connect"));
             connEvents.SetDisconnectCompleteCallback(c => note("disconnect"));
             connEvents.setConnectStateChangeCallback(c => note("state"));
@@ -79,6 +89,8 @@ namespace RenbeLia.Tests
             MbnInterfaceManagerEvents mgrEvents = new MbnInterfaceManagerEvents();
             Assert.Equal(0, mgrEvents.Invoke(mgr));
             Assert.Equal((int)ENUM_ERROR_REASON.ERR_HAS_ALREADY_EXISTED, mgrEvents.Invoke(mgr));
+            mgrEvents.SetModuleInsertCallback(null);
+            mgrEvents.SetModuleRemoveCallback(null);
             mgrEvents.SetModuleInsertCallback(i => note("insert"));
             mgrEvents.SetModuleRemoveCallback(i => note("remove"));
             mgrEvents.settestCallback(n => note("test"));

@@ -87,6 +87,7 @@ namespace RenbeLia.Tests
             Assert.Equal(0, events.Invoke(devices));
             Assert.Equal((int)ENUM_ERROR_REASON.ERR_HAS_ALREADY_EXISTED, events.Invoke(devices));
             uint opened = 0;
+            events.SetOnOpenCommandSessionCompleteCallback(null);
             events.SetOnOpenCommandSessionCompleteCallback((service, status, id) => opened = id);
 
             MbnOpenCommandSession session = new MbnOpenCommandSession(devices, StandIn.Id);
