@@ -7,6 +7,7 @@ using Windows.Foundation.Collections;
 using Windows.Foundation;
 using NLog;
 using Microsoft.Win32;
+using System.Security;
 
 namespace RenbeLia.MBN
 {
@@ -54,12 +55,9 @@ namespace RenbeLia.MBN
             profUserName = string.Empty;
             profProfileType = string.Empty;
             profDescription = string.Empty;
-            // purpose is declared outside the loop and is only reassigned when a PurposeGroupGuid
-            // is read. A profile with no purpose group therefore inherits the previous profile's
-            // purpose; the first such profile gets GENERIC.
+            // purpose is declared outside the loop and set to GENERIC for each profile, so a
+            // profile with no purpose group is GENERIC.
             PROFILE_PURPOSE purpose;
-
-            purpose = PROFILE_PURPOSE.GENERIC;
 
             // Without an adapter id nothing is read. The profile fields were just reset to empty,
             // so the getters return empty strings.
@@ -106,6 +104,7 @@ namespace RenbeLia.MBN
                     string isdefault = string.Empty;
                     string purp = string.Empty;
                     string iccid = string.Empty;
+                    purpose = PROFILE_PURPOSE.GENERIC;
 
                     /* Load XML Profile Data */
                     string ProfileData = profile.GetProfileXmlData();
@@ -181,7 +180,7 @@ namespace RenbeLia.MBN
                         {
                             XmlNodeList childNode = xmlNodes[0][XML_USER_LOGON].GetElementsByTagName(XML_USER_NAME);
                             if (null != childNode)
-                                username = childNode[0].InnerXml;
+                                username = childNode[0].InnerText;
                         }
                         catch
                         {
@@ -192,7 +191,7 @@ namespace RenbeLia.MBN
                     {
                         CONNECTION_PROFILES new_profile = new CONNECTION_PROFILES(name,
                                                                               description,
-                                                                              bool.Parse(isdefault),
+                                                                              bool.TryParse(isdefault, out bool is_default) && is_default,
                                                                               type,
                                                                               apn,
                                                                               username,
@@ -329,6 +328,9 @@ namespace RenbeLia.MBN
                     ProfileDelete(p.description);
                 }
             }
+            // Read the profiles again, so neither the list nor the chosen profile is a deleted one.
+            if (_PROFILEs.Exists(p => p.name.StartsWith(CUSTOM_PROFILE_NAME)))
+                update_profile_info();
 
             if (!valid_adaptor)
                 logger.Warn("No Network adaptor found!");
@@ -407,8 +409,8 @@ namespace RenbeLia.MBN
             {
                 DataPlanStatus plan = _profile_obj.GetDataPlanStatus();
                 // Requires _profile_obj from an earlier lookup. Without one, a default
-                // DataPlanSetting is returned.
-                data_limit.DataPlaninMB = plan.DataLimitInMegabytes.Value;
+                // DataPlanSetting is returned; a plan with no data limit gives 0 MB.
+                data_limit.DataPlaninMB = plan.DataLimitInMegabytes.GetValueOrDefault();
                 data_limit.NextBillingCycle = plan.NextBillingCycle.ToString();
             }
             return data_limit;
@@ -504,6 +506,12 @@ namespace RenbeLia.MBN
                                                     string authprot,
                                                     string IsDefault)
         {
+            // The caller's values are escaped, so XML special characters in them stay text.
+            name = SecurityElement.Escape(name);
+            description = SecurityElement.Escape(description);
+            apn = SecurityElement.Escape(apn);
+            username = SecurityElement.Escape(username);
+            password = SecurityElement.Escape(password);
             if (!string.IsNullOrEmpty(username))
             {
                 // The password is written only inside UserLogonCred. When username is empty the
@@ -817,7 +825,8 @@ namespace RenbeLia.MBN
                     // Adapter GUID is formatted "B" (braced), and both sides are upper-cased, so
                     // adapter_id must be the braced GUID form for a match. The profile name
                     // comparison is case-insensitive too.
-                    if (0 == string.Compare(profile.NetworkAdapter.NetworkAdapterId.ToString("B").ToUpper(), adapter_id.ToUpper()) &&
+                    if (null != profile.NetworkAdapter &&
+                        0 == string.Compare(profile.NetworkAdapter.NetworkAdapterId.ToString("B").ToUpper(), adapter_id.ToUpper()) &&
                         0 == string.Compare(profile.ProfileName.ToUpper(), connection_profile.ToUpper()))
                     {
                         _profile_obj = profile;
@@ -923,6 +932,7 @@ namespace RenbeLia.MBN
                 // The value is named by adapter_id. 0, or an absent value (default 0), reads as
                 // auto-connect enabled, and any other number reads as disabled.
                 int value32Data = (int)regVal.GetValue(this.adapter_id,0);
+                regVal.Close();
                 if (value32Data == 0)
                 {
                     return true;

@@ -73,7 +73,7 @@ namespace RenbeLia.MBN
                 {
                     // The adapter GUID is formatted with "B" (braces) and both sides are
                     // upper-cased, so InterfaceID must be in the same braced form to match.
-                    if ((string.Compare(profile.NetworkAdapter.NetworkAdapterId.ToString("B").ToUpper(), InterfaceID.ToUpper()) == 0) && (string.Compare(profile.ProfileName.ToUpper(), _resp.strProfileName.ToUpper()) == 0))
+                    if (profile.NetworkAdapter != null && (string.Compare(profile.NetworkAdapter.NetworkAdapterId.ToString("B").ToUpper(), InterfaceID.ToUpper()) == 0) && (string.Compare(profile.ProfileName?.ToUpper(), _resp.strProfileName?.ToUpper()) == 0))
                     {
                         _connectionprofile = profile;
                         break;

@@ -40,7 +40,7 @@ namespace MbnApi
         public MBN_ACTIVATION_STATE connectionState;
         public string connectedProfile = "";
         public List<Session> sessions = new List<Session>();
-        public uint dataLimitMB;
+        public uint? dataLimitMB;
         public DateTimeOffset nextBillingCycle;
         public double txBytesPerSecond;
         public double rxBytesPerSecond;

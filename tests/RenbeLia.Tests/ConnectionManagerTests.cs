@@ -45,21 +45,22 @@ namespace RenbeLia.Tests
                 StandIn.Profile("Foreign", "Foreign", true, "DeviceProvisioned", "89000000000000000000"),
                 StandIn.Profile("Work", "Work", false, "UserProvisioned"),
                 StandIn.Profile("Home", "Home", false, "UserProvisioned")));
+            Assert.Equal("Bare", Pick(modem, cm, "<MBNProfile><Name>Bare</Name><SimIccID>" + StandIn.ICCID + "</SimIccID></MBNProfile>"));
         }
 
         [Fact]
         public void CustomProfileIsCreatedUpdatedAndDeleted()
         {
             StandInModem modem = StandIn.Fresh();
-            modem.profiles.Add(StandIn.Profile(Custom + "##old", Custom, false, "UserProvisioned"));
-            new MBN_CONNECTION_MANAGER(StandIn.Id);
-            Assert.True(modem.FindProfile(Custom + "##old") < 0);
+            modem.profiles.Add(StandIn.Profile(Custom + "##old", Custom, true, "UserProvisioned"));
             MBN_CONNECTION_MANAGER cm = new MBN_CONNECTION_MANAGER(StandIn.Id);
+            Assert.True(modem.FindProfile(Custom + "##old") < 0);
+            Assert.NotEqual(Custom + "##old", cm.getProfileName());
 
-            Assert.True(cm.ProfileUpdate(Custom, "custom.apn", "bob", "pw", "ENABLE", "PAP", "true"));
+            Assert.True(cm.ProfileUpdate(Custom, "custom.apn", "bob & co", "<pw>", "ENABLE", "PAP", "true"));
             Assert.Equal(Custom + "##" + StandIn.ICCID, cm.getProfileName());
             Assert.Equal("custom.apn", cm.getAPNName());
-            Assert.Equal("bob", cm.getUserName());
+            Assert.Equal("bob & co", cm.getUserName());
             Assert.Equal("PAP", cm.getAuthType());
             Assert.True(cm.ReadProfileInUse(out CONNECTION_PROFILES inUse));
             Assert.Equal(Custom, inUse.description);
@@ -81,7 +82,7 @@ namespace RenbeLia.Tests
         [Fact]
         public void ConnectAndDisconnectFollowTheState()
         {
-            StandIn.Fresh();
+            StandInModem modem = StandIn.Fresh();
             MBN_CONNECTION_MANAGER cm = new MBN_CONNECTION_MANAGER(StandIn.Id);
             Assert.Equal(MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_DEACTIVATED, cm.GetConnectionState(out string _, out IMbnConnection _));
             Assert.NotEqual(0u, cm.Connect());
@@ -93,6 +94,8 @@ namespace RenbeLia.Tests
             DataPlanSetting plan = cm.getDataPlanLimit();
             Assert.Equal(10240u, plan.DataPlaninMB);
             Assert.Contains("2027", plan.NextBillingCycle);
+            modem.dataLimitMB = null;
+            Assert.Equal(0u, cm.getDataPlanLimit().DataPlaninMB);
 
             Assert.NotEqual(0u, cm.Disconnect());
             Assert.True(StandIn.WaitFor(() => cm.GetConnectionState(out string _, out IMbnConnection _) == MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_DEACTIVATED));

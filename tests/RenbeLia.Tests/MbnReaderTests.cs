@@ -62,6 +62,8 @@ namespace RenbeLia.Tests
             Assert.Equal(ENUM_ERROR_REASON.NONE, after.status);
             Assert.Equal("Work APN", after.strProfileName);
             Assert.InRange((DateTimeOffset.Now - after.duration_start_time).TotalSeconds, 0, 10);
+            modem.connectedProfile = null;
+            Assert.Null(new MbnGetConnectState(conn, StandIn.Id).Reflash().strProfileName);
         }
 
         [Fact]
