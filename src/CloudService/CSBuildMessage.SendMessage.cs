@@ -272,44 +272,44 @@ namespace RenbeLia.CloudService
                             rowWanTbl.Columns.Add(new DataColumn("scc", typeof(DataTable)));
                             row1["scc"] = rowSccTbl;
 
-                            DataSet dataSet3V2 = new DataSet("dataSet");
-                            dataSet3V2.Namespace = "NetFrameWork";
+                            DataSet sccDataSet = new DataSet("dataSet");
+                            sccDataSet.Namespace = "NetFrameWork";
 
-                            dataSet3V2.Tables.Add(rowSccTbl);
-                            DataColumn col3V229 = new DataColumn("cband", typeof(string));
-                            DataColumn col3V234 = new DataColumn("rssi", typeof(Int32));
-                            DataColumn col3V235 = new DataColumn("rsrp", typeof(Int32));
-                            DataColumn col3V226 = new DataColumn("rsrq", typeof(double));
-                            DataColumn col3V227 = new DataColumn("sinr", typeof(double));
-                            DataColumn col3V238 = new DataColumn("ssc", typeof(Int32));
-                            rowSccTbl.Columns.Add(col3V229);
-                            rowSccTbl.Columns.Add(col3V234);
-                            rowSccTbl.Columns.Add(col3V235);
-                            rowSccTbl.Columns.Add(col3V226);
-                            rowSccTbl.Columns.Add(col3V227);
-                            rowSccTbl.Columns.Add(col3V238);
-                            DataRow row1V2 = rowSccTbl.NewRow();
-                            row1V2["cband"] = monitoring.scc.cband;
-                            row1V2["rssi"] = monitoring.scc.rssi;
-                            row1V2["rsrp"] = monitoring.scc.rsrp;
-                            row1V2["rsrq"] = monitoring.scc.rsrq;
-                            row1V2["sinr"] = monitoring.scc.sinr;
-                            row1V2["ssc"] = 0;
-                            rowSccTbl.Rows.Add(row1V2);
+                            sccDataSet.Tables.Add(rowSccTbl);
+                            DataColumn sccColBand = new DataColumn("cband", typeof(string));
+                            DataColumn sccColRssi = new DataColumn("rssi", typeof(Int32));
+                            DataColumn sccColRsrp = new DataColumn("rsrp", typeof(Int32));
+                            DataColumn sccColRsrq = new DataColumn("rsrq", typeof(double));
+                            DataColumn sccColSinr = new DataColumn("sinr", typeof(double));
+                            DataColumn sccColSsc = new DataColumn("ssc", typeof(Int32));
+                            rowSccTbl.Columns.Add(sccColBand);
+                            rowSccTbl.Columns.Add(sccColRssi);
+                            rowSccTbl.Columns.Add(sccColRsrp);
+                            rowSccTbl.Columns.Add(sccColRsrq);
+                            rowSccTbl.Columns.Add(sccColSinr);
+                            rowSccTbl.Columns.Add(sccColSsc);
+                            DataRow sccRow = rowSccTbl.NewRow();
+                            sccRow["cband"] = monitoring.scc.cband;
+                            sccRow["rssi"] = monitoring.scc.rssi;
+                            sccRow["rsrp"] = monitoring.scc.rsrp;
+                            sccRow["rsrq"] = monitoring.scc.rsrq;
+                            sccRow["sinr"] = monitoring.scc.sinr;
+                            sccRow["ssc"] = 0;
+                            rowSccTbl.Rows.Add(sccRow);
 
                             // Support 2 sscs
                             if (monitoring.scc2 != null)
                             {
-                                row1V2 = rowSccTbl.NewRow();
-                                row1V2["cband"] = monitoring.scc2.cband;
-                                row1V2["rssi"] = monitoring.scc2.rssi;
-                                row1V2["rsrp"] = monitoring.scc2.rsrp;
-                                row1V2["rsrq"] = monitoring.scc2.rsrq;
-                                row1V2["sinr"] = monitoring.scc2.sinr;
-                                row1V2["ssc"] = 1;
-                                rowSccTbl.Rows.Add(row1V2);
+                                sccRow = rowSccTbl.NewRow();
+                                sccRow["cband"] = monitoring.scc2.cband;
+                                sccRow["rssi"] = monitoring.scc2.rssi;
+                                sccRow["rsrp"] = monitoring.scc2.rsrp;
+                                sccRow["rsrq"] = monitoring.scc2.rsrq;
+                                sccRow["sinr"] = monitoring.scc2.sinr;
+                                sccRow["ssc"] = 1;
+                                rowSccTbl.Rows.Add(sccRow);
                             }
-                            dataSet3V2.AcceptChanges();
+                            sccDataSet.AcceptChanges();
                         }
                         // row1 is added after all its columns exist, including the optional scc
                         // one.
