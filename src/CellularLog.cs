@@ -25,7 +25,7 @@ namespace RenbeLia {
                                   [CallerMemberName] string caller = null) {
             // HasFlag needs every bit of _loglevel to be enabled, so a combined category logs only
             // when all its flags are on, and None always logs.
-            if (((System.Enum)loglevel).HasFlag(_loglevel)) {
+            if (loglevel.HasFlag(_loglevel)) {
                 // Every category is written at NLog Info level.
                 logger.Info(caller + "(" + lineNumber.ToString() + ") : " + message);
             }

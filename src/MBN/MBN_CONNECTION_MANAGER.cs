@@ -79,8 +79,8 @@ namespace RenbeLia.MBN
                 }
             }
 
-            MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)(new MbnApi.MbnConnectionProfileManager() as MbnApi.IMbnConnectionProfileManager);
-            MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)(new MbnApi.MbnInterfaceManager() as MbnApi.IMbnInterfaceManager);
+            MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = new MbnApi.MbnConnectionProfileManager();
+            MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = new MbnApi.MbnInterfaceManager();
             MbnApi.IMbnInterface iMbnInterface = iMbnInterfaceMgr.GetInterface(adapter_id);
             MbnApi.IMbnSubscriberInformation imbnSubInfo = iMbnInterface.GetSubscriberInformation();
 
@@ -340,7 +340,7 @@ namespace RenbeLia.MBN
         {
             try
             {
-                MbnApi.IMbnConnectionManager connM = (MbnApi.IMbnConnectionManager)(new MbnApi.MbnConnectionManager()); /* Connection manager */
+                MbnApi.IMbnConnectionManager connM = new MbnApi.MbnConnectionManager(); /* Connection manager */
                 MbnApi.IMbnConnection[] connections = connM.GetConnections() as MbnApi.IMbnConnection[];
 
                 // The first connection whose InterfaceID matches adapter_id exactly (ordinal
@@ -616,10 +616,8 @@ namespace RenbeLia.MBN
 
             try
             {
-                MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)
-                                                                (new MbnApi.MbnConnectionProfileManager() as MbnApi.IMbnConnectionProfileManager);
-                MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)
-                                                                (new MbnApi.MbnInterfaceManager() as MbnApi.IMbnInterfaceManager);
+                MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = new MbnApi.MbnConnectionProfileManager();
+                MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = new MbnApi.MbnInterfaceManager();
                 MbnApi.IMbnInterface[] mbnInterfaces = (MbnApi.IMbnInterface[])(iMbnInterfaceMgr.GetInterfaces());
                 foreach (CONNECTION_PROFILES profile in _PROFILEs)
                 {
@@ -661,8 +659,8 @@ namespace RenbeLia.MBN
 
             try
             {
-                MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = (MbnApi.IMbnConnectionProfileManager)(new MbnApi.MbnConnectionProfileManager() as MbnApi.IMbnConnectionProfileManager);
-                MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = (MbnApi.IMbnInterfaceManager)(new MbnApi.MbnInterfaceManager() as MbnApi.IMbnInterfaceManager);
+                MbnApi.IMbnConnectionProfileManager iMbnProfileMgr = new MbnApi.MbnConnectionProfileManager();
+                MbnApi.IMbnInterfaceManager iMbnInterfaceMgr = new MbnApi.MbnInterfaceManager();
                 MbnApi.IMbnInterface[] mbnInterfaces = (MbnApi.IMbnInterface[])(iMbnInterfaceMgr.GetInterfaces());
 
                 // Only the first interface returned is processed, because both outcomes inside the
@@ -769,9 +767,9 @@ namespace RenbeLia.MBN
             {
                 try
                 {
-                    // The CLSID is the same connection manager used in update_adaptor. A null from
+                    // The connection manager is the same one used in update_adaptor. A null from
                     // GetConnections returns NONE with profile left empty.
-                    MbnApi.IMbnConnectionManager connM = (MbnApi.MbnConnectionManager)(new MbnApi.MbnConnectionManager()) as MbnApi.IMbnConnectionManager; /* Connection manager */
+                    MbnApi.IMbnConnectionManager connM = new MbnApi.MbnConnectionManager(); /* Connection manager */
                     MbnApi.IMbnConnection[] connections = connM.GetConnections() as MbnApi.IMbnConnection[];
                     if (null == connections)
                         return result;

@@ -33,7 +33,7 @@ namespace RenbeLia.MBN
             }
             try
             {
-                IMbnConnectionManager mcm = m_mbnConnectMgr as IMbnConnectionManager;
+                IMbnConnectionManager mcm = m_mbnConnectMgr;
                 if (mcm == null)
                 {
                     enumRe = ENUM_ERROR_REASON.ERR_NULL_POINT;

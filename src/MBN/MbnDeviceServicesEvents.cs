@@ -146,7 +146,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr as IMbnDeviceServicesManager;
+                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr;
                 if (imbnDeviceServicesMgr == null)
                 {
                     ereason = ENUM_ERROR_REASON.ERR_NULL_POINT;

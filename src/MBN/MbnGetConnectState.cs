@@ -139,7 +139,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                MbnApi.IMbnConnectionManager imbnConnMgr = m_mbnConnectMgr as MbnApi.IMbnConnectionManager;
+                MbnApi.IMbnConnectionManager imbnConnMgr = m_mbnConnectMgr;
                 if (imbnConnMgr == null)
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;

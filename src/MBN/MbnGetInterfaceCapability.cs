@@ -45,7 +45,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnInterfaceManager imbnInterfaceMgr = m_mbnInterfaceMgr as IMbnInterfaceManager;
+                IMbnInterfaceManager imbnInterfaceMgr = m_mbnInterfaceMgr;
                 if (imbnInterfaceMgr == null)
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;

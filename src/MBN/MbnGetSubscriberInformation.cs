@@ -30,7 +30,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                var imbnInterfaceMgr = m_mbnInterfaceMgr as IMbnInterfaceManager;
+                var imbnInterfaceMgr = m_mbnInterfaceMgr;
                 if (imbnInterfaceMgr is null)
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;

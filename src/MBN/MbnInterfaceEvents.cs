@@ -123,7 +123,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                var manager = m_mbnInterfaceMgr as IMbnInterfaceManager;
+                var manager = m_mbnInterfaceMgr;
                 if (manager is null)
                 {
                     status = ENUM_ERROR_REASON.ERR_NULL_POINT;

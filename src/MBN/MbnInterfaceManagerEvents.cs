@@ -125,7 +125,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnInterfaceManager imbnInterfaceMgr = m_mbnInterfaceMgr as IMbnInterfaceManager;
+                IMbnInterfaceManager imbnInterfaceMgr = m_mbnInterfaceMgr;
                 if (imbnInterfaceMgr == null)
                 {
                     ereason = ENUM_ERROR_REASON.ERR_NULL_POINT;

@@ -65,7 +65,7 @@ namespace RenbeLia.MBN
             doing = ENUM_MN.SCANNING;
             try
             {
-                IMbnInterface mi = (m_mbnInterfaceMgr as IMbnInterfaceManager).GetInterface(InterfaceID);
+                IMbnInterface mi = m_mbnInterfaceMgr.GetInterface(InterfaceID);
                 if (mi != null)
                 {
                     mi.ScanNetwork(out RequestID_scan);
@@ -106,7 +106,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnInterface mi = (m_mbnInterfaceMgr as IMbnInterfaceManager).GetInterface(InterfaceID);
+                IMbnInterface mi = m_mbnInterfaceMgr.GetInterface(InterfaceID);
                 if (mi != null)
                 {
                     AllProvider = (MBN_PROVIDER[])mi.GetVisibleProviders(out lastscan);
@@ -160,7 +160,7 @@ namespace RenbeLia.MBN
             doing = ENUM_MN.SETTING;
             try
             {
-                IMbnInterface mi = (m_mbnInterfaceMgr as IMbnInterfaceManager).GetInterface(InterfaceID);
+                IMbnInterface mi = m_mbnInterfaceMgr.GetInterface(InterfaceID);
                 if (mi != null)
                 {
                     IMbnRegistration ireg = mi as IMbnRegistration;

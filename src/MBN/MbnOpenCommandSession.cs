@@ -56,7 +56,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr as IMbnDeviceServicesManager;
+                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr;
                 if (imbnDeviceServicesMgr == null)
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;
@@ -108,7 +108,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr as IMbnDeviceServicesManager;
+                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr;
                 if (imbnDeviceServicesMgr == null)
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;
@@ -157,7 +157,7 @@ namespace RenbeLia.MBN
 
             try
             {
-                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr as IMbnDeviceServicesManager;
+                IMbnDeviceServicesManager imbnDeviceServicesMgr = m_mbnDeviceServicesMgr;
                 if (imbnDeviceServicesMgr == null)
                 {
                     _resp.status = ENUM_ERROR_REASON.ERR_NULL_POINT;

@@ -26,7 +26,7 @@ namespace RenbeLia.MBN
             }
             try
             {
-                IMbnInterfaceManager mcm = m_mbnInterfaceMgr as IMbnInterfaceManager;
+                IMbnInterfaceManager mcm = m_mbnInterfaceMgr;
                 if (mcm == null)
                 {
                     enumRe = ENUM_ERROR_REASON.ERR_NULL_POINT;

@@ -160,7 +160,7 @@ namespace RenbeLia.MBN
                     }
                     else
                     {
-                        byte b = (byte)bytes[i + j];
+                        byte b = bytes[i + j];
                         line[hexColumn] = HEXCHARS[(b >> 4) & 0xF];
                         line[hexColumn + 1] = HEXCHARS[b & 0xF];
                         line[charColumn] = (b < 32 ? (char)183 : (char)b);

@@ -127,8 +127,8 @@ namespace RenbeLia.QMI
                 qmi_message_hdr.message = BitConverter.ToUInt16((byte[])data, i);
                 qmi_message_hdr.length = BitConverter.ToUInt16((byte[])data, i+2);
                 if (qmi_message_hdr.length > data.Length - i - QMI_MESSAGE_HDR_SIZE) return false;
-                qmi_message_hdr.data = new byte[(int)qmi_message_hdr.length];
-                Array.Copy(data, i+ QMI_MESSAGE_HDR_SIZE, qmi_message_hdr.data, 0, (int)qmi_message_hdr.length);
+                qmi_message_hdr.data = new byte[qmi_message_hdr.length];
+                Array.Copy(data, i+ QMI_MESSAGE_HDR_SIZE, qmi_message_hdr.data, 0, qmi_message_hdr.length);
 
                 int current_len = qmi_message_hdr.length;
                 // From here i indexes into the message payload copy, not into the original buffer.
@@ -150,7 +150,7 @@ namespace RenbeLia.QMI
 	                    // A field whose length runs past the remaining payload is rejected. That
 	                    // keeps the copy below and the next offset inside the payload.
 	                    if (qmi_tlv.length > current_len - QMI_TLV_SIZE) return false;
-	                    qmi_tlv.data = new byte[(int)qmi_tlv.length ];
+	                    qmi_tlv.data = new byte[qmi_tlv.length ];
 	                    Array.Copy(qmi_message_hdr.data, i+QMI_TLV_SIZE, qmi_tlv.data, 0, qmi_tlv.length);
 	                    
 	                    qmi_tlvs.Add(qmi_tlv);

@@ -20,9 +20,9 @@ namespace RenbeLia.QMI
         uint RequestID;
         uint? openedRequestID;
         bool isReady;
-        public byte dms_cid = (byte)0xFF;
-        public byte nas_cid = (byte)0xFF;
-        public byte uim_cid = (byte)0xFF;
+        public byte dms_cid = 0xFF;
+        public byte nas_cid = 0xFF;
+        public byte uim_cid = 0xFF;
         MbnOpenCommandSession.MbnResp OpenCommandSession_resp;
         MbnOpenCommandSession OpenCommandSession;
 
