@@ -37,14 +37,14 @@ namespace RenbeLia.QMI
             public byte client_id;
         }
 
-        public static qmi_resp_value Resp(QMISetCommand __setcommand)
+        public static qmi_resp_value Resp(QMISetCommand setCommand)
         {
-            QMI_RESP_FORMAT qmi_in = __setcommand.getdataArray();
+            QMI_RESP_FORMAT qmi_in = setCommand.getdataArray();
 
             qmi_resp_value result = new qmi_resp_value();
             result.status = QMI_SUCCESS;
 
-            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == 0x02);
+            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == 0x02);
 
             if (result_tlv.type != 0x02 || BitConverter.ToUInt16(result_tlv.data, 0) != QMI_RESULT_SUCCESS)
             {
@@ -53,7 +53,7 @@ namespace RenbeLia.QMI
             }
 
             // The assigned TLV holds the service type, then the client id.
-            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == Assigned_Client_ID_type);
+            result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == Assigned_Client_ID_type);
 
             if (result_tlv.type == Assigned_Client_ID_type)
             {

@@ -20,17 +20,17 @@ namespace RenbeLia.QMI
 
         public static ENUM_ERROR_REASON Req(IMbnDeviceService m_mbnDeviceService, byte cid, out uint nRequestID)
         {
-            byte[] ctlGetTransactionId = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
+            byte[] qmi_request = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
 
-            Buffer.BlockCopy(qmi_mux_header, 0, ctlGetTransactionId, 0, qmi_mux_header.Length);
-            Buffer.BlockCopy(qmi_service_header, 0, ctlGetTransactionId, qmi_mux_header.Length, qmi_service_header.Length);
-            Buffer.BlockCopy(qmi_message, 0, ctlGetTransactionId, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
+            Buffer.BlockCopy(qmi_mux_header, 0, qmi_request, 0, qmi_mux_header.Length);
+            Buffer.BlockCopy(qmi_service_header, 0, qmi_request, qmi_mux_header.Length, qmi_service_header.Length);
+            Buffer.BlockCopy(qmi_message, 0, qmi_request, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
 
             // Byte 5 of the frame carries the client ID, so the fixed 0x01 in the header template
             // is always overwritten before sending.
-            ctlGetTransactionId[5] = cid;
+            qmi_request[5] = cid;
 
-            return MbnSetCommand.invoke(m_mbnDeviceService, ctlGetTransactionId, out nRequestID);
+            return MbnSetCommand.invoke(m_mbnDeviceService, qmi_request, out nRequestID);
         }
 
         public struct qmi_resp_value
@@ -41,9 +41,9 @@ namespace RenbeLia.QMI
             public int SCC1_Band;
         }
 
-        public static qmi_resp_value Resp(QMISetCommand __setcommand)
+        public static qmi_resp_value Resp(QMISetCommand setCommand)
         {
-            QMI_RESP_FORMAT qmi_in = __setcommand.getdataArray();
+            QMI_RESP_FORMAT qmi_in = setCommand.getdataArray();
 
             qmi_resp_value result = new qmi_resp_value();
             result.status = QMI_SUCCESS;
@@ -54,7 +54,7 @@ namespace RenbeLia.QMI
 
             // Find returns a default struct with type 0 when nothing matches, so the type check
             // below is how a missing TLV is detected.
-            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == 0x02);
+            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == 0x02);
 
             if (result_tlv.type != 0x02)
             {
@@ -72,7 +72,7 @@ namespace RenbeLia.QMI
                 return result;
             }
 
-            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == Pcell_Information_type);
+            result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == Pcell_Information_type);
 
             // A missing cell TLV leaves the band at 0, so callers see 0 as "not reported" rather
             // than as a failure.
@@ -82,7 +82,7 @@ namespace RenbeLia.QMI
                 result.PCC_Band = pcc_band;
             }
 
-            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == Scell_Information_type);
+            result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == Scell_Information_type);
 
             if (result_tlv.type == Scell_Information_type)
             {

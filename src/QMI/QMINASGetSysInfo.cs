@@ -20,17 +20,17 @@ namespace RenbeLia.QMI
 
         public static ENUM_ERROR_REASON Req(IMbnDeviceService m_mbnDeviceService, byte cid, out uint nRequestID)
         {
-            byte[] ctlGetTransactionId = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
+            byte[] qmi_request = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
 
-            Buffer.BlockCopy(qmi_mux_header, 0, ctlGetTransactionId, 0, qmi_mux_header.Length);
-            Buffer.BlockCopy(qmi_service_header, 0, ctlGetTransactionId, qmi_mux_header.Length, qmi_service_header.Length);
-            Buffer.BlockCopy(qmi_message, 0, ctlGetTransactionId, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
+            Buffer.BlockCopy(qmi_mux_header, 0, qmi_request, 0, qmi_mux_header.Length);
+            Buffer.BlockCopy(qmi_service_header, 0, qmi_request, qmi_mux_header.Length, qmi_service_header.Length);
+            Buffer.BlockCopy(qmi_message, 0, qmi_request, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
 
             // The client ID replaces byte 5 of the mux header, the same slot every request builder
             // here overwrites.
-            ctlGetTransactionId[5] = cid;
+            qmi_request[5] = cid;
 
-            return MbnSetCommand.invoke(m_mbnDeviceService, ctlGetTransactionId, out nRequestID);
+            return MbnSetCommand.invoke(m_mbnDeviceService, qmi_request, out nRequestID);
         }
 
         public struct qmi_resp_value
@@ -40,9 +40,9 @@ namespace RenbeLia.QMI
             public uint tac;
         }
 
-        public static qmi_resp_value Resp(QMISetCommand __setcommand)
+        public static qmi_resp_value Resp(QMISetCommand setCommand)
         {
-            QMI_RESP_FORMAT qmi_in = __setcommand.getdataArray();
+            QMI_RESP_FORMAT qmi_in = setCommand.getdataArray();
 
             qmi_resp_value result = new qmi_resp_value();
             result.status = QMI_SUCCESS;
@@ -50,7 +50,7 @@ namespace RenbeLia.QMI
             result.cellid = "";
             result.tac = 0;
 
-            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == 0x02);
+            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == 0x02);
 
             // A default struct from Find has type 0, so this also catches a reply with no result
             // TLV at all.
@@ -70,7 +70,7 @@ namespace RenbeLia.QMI
             }
 
             // LTE
-            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == LTE_INFO_type);
+            result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == LTE_INFO_type);
 
             // data[0] must be 0x01 before the cell fields are read; otherwise the cell ID stays
             // empty.
@@ -93,7 +93,7 @@ namespace RenbeLia.QMI
             }
 
             // WCDMA
-            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == WCDMA_INFO_type);
+            result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == WCDMA_INFO_type);
 
             if (result_tlv.type == WCDMA_INFO_type
                 && result_tlv.data[0] == 0x01)

@@ -18,15 +18,15 @@ namespace RenbeLia.QMI
 
         public static ENUM_ERROR_REASON Req(IMbnDeviceService m_mbnDeviceService, byte cid, out uint nRequestID)
         {
-            byte[] ctlGetTransactionId = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
+            byte[] qmi_request = new byte[qmi_mux_header.Length + qmi_service_header.Length + qmi_message.Length];
 
-            Buffer.BlockCopy(qmi_mux_header, 0, ctlGetTransactionId, 0, qmi_mux_header.Length);
-            Buffer.BlockCopy(qmi_service_header, 0, ctlGetTransactionId, qmi_mux_header.Length, qmi_service_header.Length);
-            Buffer.BlockCopy(qmi_message, 0, ctlGetTransactionId, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
+            Buffer.BlockCopy(qmi_mux_header, 0, qmi_request, 0, qmi_mux_header.Length);
+            Buffer.BlockCopy(qmi_service_header, 0, qmi_request, qmi_mux_header.Length, qmi_service_header.Length);
+            Buffer.BlockCopy(qmi_message, 0, qmi_request, qmi_mux_header.Length + qmi_service_header.Length, qmi_message.Length);
 
-            ctlGetTransactionId[5] = cid;
+            qmi_request[5] = cid;
 
-            return MbnSetCommand.invoke(m_mbnDeviceService, ctlGetTransactionId, out nRequestID);
+            return MbnSetCommand.invoke(m_mbnDeviceService, qmi_request, out nRequestID);
         }
 
         public struct qmi_resp_value
@@ -36,14 +36,14 @@ namespace RenbeLia.QMI
             public uint uim2_slot_status;
         }
 
-        public static qmi_resp_value Resp(QMISetCommand __setcommand)
+        public static qmi_resp_value Resp(QMISetCommand setCommand)
         {
-            QMI_RESP_FORMAT qmi_in = __setcommand.getdataArray();
+            QMI_RESP_FORMAT qmi_in = setCommand.getdataArray();
 
             qmi_resp_value result = new qmi_resp_value();
             result.status = QMI_SUCCESS;
 
-            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == 0x02);
+            QMI_RESP_FORMAT.qmi_tlv_hdr_s result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == 0x02);
 
             if (result_tlv.type != 0x02 || BitConverter.ToUInt16(result_tlv.data, 0) != QMI_RESULT_SUCCESS)
             {
@@ -51,7 +51,7 @@ namespace RenbeLia.QMI
                 return result;
             }
 
-            result_tlv = qmi_in.qmi_tlvs.Find(aQMISetCommand => aQMISetCommand.type == Physical_Slot_Status_type);
+            result_tlv = qmi_in.qmi_tlvs.Find(tlv => tlv.type == Physical_Slot_Status_type);
 
             if (result_tlv.type == Physical_Slot_Status_type)
             {
