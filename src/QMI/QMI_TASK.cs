@@ -52,7 +52,7 @@ namespace RenbeLia.QMI
         QMI_NAS_GET_SIG_INFO.qmi_resp_value _QMI_NAS_GET_SIG_INFO = new QMI_NAS_GET_SIG_INFO.qmi_resp_value { status = -1 };
 
 
-        object balanceLock = new object();
+        object requestLock = new object();
         string module_name = "";
         string cellid = "";
         string ESN = "";
@@ -200,9 +200,9 @@ namespace RenbeLia.QMI
                 return;
             }
             //we got interface now
-            QMI_get_dms_cliend_id();
-            QMI_get_nas_cliend_id();
-            QMI_get_uim_cliend_id();
+            QMI_get_dms_client_id();
+            QMI_get_nas_client_id();
+            QMI_get_uim_client_id();
 
             isReady = true;
         }
@@ -218,7 +218,7 @@ namespace RenbeLia.QMI
         #endregion
         #region QMICTLGetClientId
 
-        private ENUM_ERROR_REASON QMI_get_dms_cliend_id()
+        private ENUM_ERROR_REASON QMI_get_dms_client_id()
         {
             ENUM_ERROR_REASON ret = ENUM_ERROR_REASON.NONE;
             ret = QMICTLGetClientId.Req(OpenCommandSession_resp.m_mbnDeviceService, (UInt16)ENUM_QMI_SERVICE.QMI_DMS_SRV, out RequestID);
@@ -236,7 +236,7 @@ namespace RenbeLia.QMI
             deleteQMISetCommand(aQMISetCommand);
             _QMICTLGetDMSClientId = QMICTLGetClientId.Resp(aQMISetCommand);
             dms_cid = _QMICTLGetDMSClientId.client_id;
-            if (_QMICTLGetDMSClientId.status != 0)
+            if (_QMICTLGetDMSClientId.status != QMIUtils.QMI_SUCCESS)
             {
                 dms_cid = 4;
             }
@@ -244,7 +244,7 @@ namespace RenbeLia.QMI
             return ret;
         }
 
-        private ENUM_ERROR_REASON QMI_get_nas_cliend_id()
+        private ENUM_ERROR_REASON QMI_get_nas_client_id()
         {
             ENUM_ERROR_REASON ret = ENUM_ERROR_REASON.NONE;
 
@@ -263,7 +263,7 @@ namespace RenbeLia.QMI
             deleteQMISetCommand(aQMISetCommand);
             _QMICTLGetNASClientId = QMICTLGetClientId.Resp(aQMISetCommand);
             nas_cid = _QMICTLGetNASClientId.client_id;
-            if (_QMICTLGetNASClientId.status != 0)
+            if (_QMICTLGetNASClientId.status != QMIUtils.QMI_SUCCESS)
             {
                 nas_cid = 4;
             }
@@ -271,7 +271,7 @@ namespace RenbeLia.QMI
 
             return ret;
         }
-        private ENUM_ERROR_REASON QMI_get_uim_cliend_id()
+        private ENUM_ERROR_REASON QMI_get_uim_client_id()
         {
             ENUM_ERROR_REASON ret = ENUM_ERROR_REASON.NONE;
 
@@ -290,7 +290,7 @@ namespace RenbeLia.QMI
             deleteQMISetCommand(aQMISetCommand);
             _QMICTLGetUIMClientId = QMICTLGetClientId.Resp(aQMISetCommand);
             uim_cid = _QMICTLGetUIMClientId.client_id;
-            if (_QMICTLGetUIMClientId.status != 0)
+            if (_QMICTLGetUIMClientId.status != QMIUtils.QMI_SUCCESS)
             {
                 uim_cid = 4;
             }
@@ -303,7 +303,7 @@ namespace RenbeLia.QMI
         #region QMIDMSGetDeviceModelID
         private ENUM_ERROR_REASON QMI_get_device_model_id()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 module_name = "";
                 ENUM_ERROR_REASON ret = ENUM_ERROR_REASON.NONE;
@@ -323,7 +323,7 @@ namespace RenbeLia.QMI
 
                 _QMIDMSGetDeviceModelID = QMIDMSGetDeviceModelID.Resp(aQMISetCommand);
 
-                if (_QMIDMSGetDeviceModelID.status == 0)
+                if (_QMIDMSGetDeviceModelID.status == QMIUtils.QMI_SUCCESS)
                 {
                     module_name = _QMIDMSGetDeviceModelID.device_model_id;
                 }
@@ -334,7 +334,7 @@ namespace RenbeLia.QMI
         #region QMINASGetSysInfo
         private ENUM_ERROR_REASON QMI_get_cellid_tac()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 cellid = "";
                 tac = 0;
@@ -353,7 +353,7 @@ namespace RenbeLia.QMI
                 }
                 deleteQMISetCommand(aQMISetCommand);
                 _QMINASGetSysInfo = QMINASGetSysInfo.Resp(aQMISetCommand);
-                if (_QMINASGetSysInfo.status == 0)
+                if (_QMINASGetSysInfo.status == QMIUtils.QMI_SUCCESS)
                 {
                     cellid = _QMINASGetSysInfo.cellid;
                     tac = _QMINASGetSysInfo.tac;
@@ -364,9 +364,9 @@ namespace RenbeLia.QMI
         }
         #endregion
         #region QMIDMSGetDeviceSerialNumbers
-        private ENUM_ERROR_REASON QMI_get_device_seerial_number()
+        private ENUM_ERROR_REASON QMI_get_device_serial_number()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 ESN = "";
                 IMEI = "";
@@ -390,7 +390,7 @@ namespace RenbeLia.QMI
 
                 _QMIDMSGetDeviceSerialNumbers = QMIDMSGetDeviceSerialNumbers.Resp(aQMISetCommand);
 
-                if (_QMIDMSGetDeviceSerialNumbers.status == 0)
+                if (_QMIDMSGetDeviceSerialNumbers.status == QMIUtils.QMI_SUCCESS)
                 {
                     ESN = _QMIDMSGetDeviceSerialNumbers.esn;
                     IMEI = _QMIDMSGetDeviceSerialNumbers.imei;
@@ -405,7 +405,7 @@ namespace RenbeLia.QMI
         #region QMIDMSGetDeviceHardwareRev
         private ENUM_ERROR_REASON QMI_get_device_hardware_rev()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 HW_REV = "";
                 ENUM_ERROR_REASON ret = ENUM_ERROR_REASON.NONE;
@@ -425,7 +425,7 @@ namespace RenbeLia.QMI
 
                 _QMIDMSGetDeviceHardwareRev = QMIDMSGetDeviceHardwareRev.Resp(aQMISetCommand);
 
-                if (_QMIDMSGetDeviceHardwareRev.status == 0)
+                if (_QMIDMSGetDeviceHardwareRev.status == QMIUtils.QMI_SUCCESS)
                 {
                     HW_REV = _QMIDMSGetDeviceHardwareRev.hardware_rev;
 
@@ -437,7 +437,7 @@ namespace RenbeLia.QMI
         #region QMINASGetLTE_CPHY_CA_INFO
         private ENUM_ERROR_REASON QMI_get_pcc_scc_band()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 CA = 0;
                 PCC_band = 0;
@@ -460,7 +460,7 @@ namespace RenbeLia.QMI
 
                 _QMINASGetLTE_CPHY_CA_INFO = QMINASGetLTE_CPHY_CA_INFO.Resp(aQMISetCommand);
 
-                if (_QMINASGetLTE_CPHY_CA_INFO.status == 0)
+                if (_QMINASGetLTE_CPHY_CA_INFO.status == QMIUtils.QMI_SUCCESS)
                 {
                     CA = _QMINASGetLTE_CPHY_CA_INFO.ca_status;
                     PCC_band = _QMINASGetLTE_CPHY_CA_INFO.PCC_Band;
@@ -473,7 +473,7 @@ namespace RenbeLia.QMI
         #region QMI_NAS_GET_RF_BAND_INFO
         private ENUM_ERROR_REASON QMI_get_band()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 band = 0;
 
@@ -495,7 +495,7 @@ namespace RenbeLia.QMI
 
                 _QMI_NAS_GET_RF_BAND_INFO = QMI_NAS_GET_RF_BAND_INFO.Resp(aQMISetCommand);
 
-                if (_QMI_NAS_GET_RF_BAND_INFO.status == 0)
+                if (_QMI_NAS_GET_RF_BAND_INFO.status == QMIUtils.QMI_SUCCESS)
                 {
                     band = _QMI_NAS_GET_RF_BAND_INFO.band;
 
@@ -507,7 +507,7 @@ namespace RenbeLia.QMI
         #region QMI_NAS_GET_SIG_INFO
         private ENUM_ERROR_REASON QMI_get_pcc_signal()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 PCC_rsrq = "";
                 PCC_snr = "";
@@ -531,7 +531,7 @@ namespace RenbeLia.QMI
 
                 _QMI_NAS_GET_SIG_INFO = QMI_NAS_GET_SIG_INFO.Resp(aQMISetCommand);
 
-                if (_QMI_NAS_GET_SIG_INFO.status == 0)
+                if (_QMI_NAS_GET_SIG_INFO.status == QMIUtils.QMI_SUCCESS)
                 {
                     PCC_rsrq = _QMI_NAS_GET_SIG_INFO.rsrq;
                     PCC_snr = _QMI_NAS_GET_SIG_INFO.snr;
@@ -546,7 +546,7 @@ namespace RenbeLia.QMI
         #region QMI_NAS_SWI_GET_LTE_SCC_RX_INFO
         private ENUM_ERROR_REASON QMI_get_scc1()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 SCC1_rsrq = "";
                 SCC1_snr = "";
@@ -570,7 +570,7 @@ namespace RenbeLia.QMI
 
                 _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO = QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.Resp(aQMISetCommand);
 
-                if (_QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.status == 0)
+                if (_QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.status == QMIUtils.QMI_SUCCESS)
                 {
                     SCC1_rsrq = _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.rsrq;
                     SCC1_snr = _QMI_NAS_SWI_GET_LTE_SCC_RX_INFO.snr;
@@ -585,7 +585,7 @@ namespace RenbeLia.QMI
         #region QMI_UIM_GET_SLOTS_STATUS
         private ENUM_ERROR_REASON QMI_get_uim_slot()
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 UIMs = 0;
                 ENUM_ERROR_REASON ret = ENUM_ERROR_REASON.NONE;
@@ -606,7 +606,7 @@ namespace RenbeLia.QMI
 
                 _QMI_UIM_GET_SLOTS_STATUS = QMI_UIM_GET_SLOTS_STATUS.Resp(aQMISetCommand);
 
-                if (_QMI_UIM_GET_SLOTS_STATUS.status == 0)
+                if (_QMI_UIM_GET_SLOTS_STATUS.status == QMIUtils.QMI_SUCCESS)
                 {
 
                     if (_QMI_UIM_GET_SLOTS_STATUS.uim1_slot_status == 0x01)
@@ -621,7 +621,7 @@ namespace RenbeLia.QMI
         #region QMI_UIM_SWITCH_SLOT
         private ENUM_ERROR_REASON QMI_switch_sim(byte num)
         {
-            lock (balanceLock)
+            lock (requestLock)
             {
                 UIMs = 0;
 
@@ -642,7 +642,7 @@ namespace RenbeLia.QMI
                 deleteQMISetCommand(aQMISetCommand);
 
                 _QMI_UIM_SWITCH_SLOT = QMI_UIM_SWITCH_SLOT.Resp(aQMISetCommand);
-                if (_QMI_UIM_SWITCH_SLOT.status != 0)
+                if (_QMI_UIM_SWITCH_SLOT.status != QMIUtils.QMI_SUCCESS)
                 {
                     ret = ENUM_ERROR_REASON.ERR_QMI_ERROR;
                 }
@@ -696,11 +696,11 @@ namespace RenbeLia.QMI
             }
             return aQMISetCommand;
         }
-        public void deleteQMISetCommand(QMISetCommand _aQMISetCommandD)
+        public void deleteQMISetCommand(QMISetCommand _aQMISetCommand)
         {
             lock (QMISetCommands)
             {
-                QMISetCommands.Remove(_aQMISetCommandD);
+                QMISetCommands.Remove(_aQMISetCommand);
             }
         }
 
@@ -739,13 +739,13 @@ namespace RenbeLia.QMI
         public string getMEID(bool update)
         {
             if (!isReady) return "";
-            if (update) QMI_get_device_seerial_number();
+            if (update) QMI_get_device_serial_number();
             return MEID;
         }
         public string getESN(bool update)
         {
             if (!isReady) return "";
-            if (update) QMI_get_device_seerial_number();
+            if (update) QMI_get_device_serial_number();
             return ESN;
         }
         public string getHW_rev(bool update)
