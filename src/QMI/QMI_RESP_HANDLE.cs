@@ -50,10 +50,9 @@ namespace RenbeLia.QMI
                 return status;
             }
             
-            byte service_tag = 0;
-            service_tag = (byte)qmi_in.GetValue(4);
-            // Enum.Parse throws for a numeric string whose service is not in the enum? No: numeric
-            // strings parse even if undefined, so service may hold an unnamed value.
+            byte service_tag = (byte)qmi_in.GetValue(4);
+            // Enum.Parse takes a numeric string even when no member has that value, so service may
+            // hold an unnamed value.
             eQMIService service = (eQMIService)Enum.Parse(typeof(eQMIService), service_tag.ToString());
             sAppend += String.Format("Service : {0} , {1}", service_tag, service.ToString()) + Environment.NewLine;
 
