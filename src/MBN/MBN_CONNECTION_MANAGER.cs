@@ -533,13 +533,13 @@ namespace RenbeLia.MBN
             if (!string.IsNullOrEmpty(description))
                 description = string.Format("<Description>{0}</Description>", description);
 
-            string promoString = string.Empty;
+            string profileXml = string.Empty;
 
             if (string.IsNullOrEmpty(apn))
             {
                 // Placeholder indices differ between the two templates: iccid is {7} here and {8}
                 // below, because apn takes {4} in the other one.
-                promoString = string.Format(@"<MBNProfile xmlns='http://www.microsoft.com/networking/WWAN/profile/v1'>
+                profileXml = string.Format(@"<MBNProfile xmlns='http://www.microsoft.com/networking/WWAN/profile/v1'>
                                                 <Name>{0}</Name>
                                                     {1}
                                                     {2}
@@ -562,7 +562,7 @@ namespace RenbeLia.MBN
             }
             else
             {
-                promoString = string.Format(@"<MBNProfile xmlns='http://www.microsoft.com/networking/WWAN/profile/v1'>
+                profileXml = string.Format(@"<MBNProfile xmlns='http://www.microsoft.com/networking/WWAN/profile/v1'>
                                                 <Name>{0}</Name>
                                                     {1}
                                                     {2}
@@ -587,9 +587,9 @@ namespace RenbeLia.MBN
             }
 
             logger.Info("[CM] New XML profile \"{0}\" prepared, going to update", name);
-            logger.Debug(promoString);
+            logger.Debug(profileXml);
 
-            return promoString;
+            return profileXml;
         }
 
         /// <summary>
@@ -655,7 +655,7 @@ namespace RenbeLia.MBN
         public bool ProfileUpdate(string profileDescription, string apn, string username, string password, string compression, string authprot, string IsDefault)
         {
             string profileName = string.Empty;
-            string promoString = string.Empty;
+            string profileXml = string.Empty;
 
             try
             {
@@ -681,7 +681,7 @@ namespace RenbeLia.MBN
                         try
                         {
                             MbnApi.IMbnConnectionProfile pMbnProfile = iMbnProfileMgr.GetConnectionProfile(iMbnInterface, profileName);
-                            promoString = ConstructProfileXML(profileName,
+                            profileXml = ConstructProfileXML(profileName,
                                                                 profileDescription,
                                                                 imbnSubInfo.SimIccID,
                                                                 imbnSubInfo.SubscriberID,
@@ -691,7 +691,7 @@ namespace RenbeLia.MBN
                                                                 compression,
                                                                 authprot,
                                                                 IsDefault);
-                            pMbnProfile.UpdateProfile(promoString);
+                            pMbnProfile.UpdateProfile(profileXml);
                         }
                         catch(Exception)
                         {
@@ -717,7 +717,7 @@ namespace RenbeLia.MBN
                             {
                                 profileName = profileDescription;
                             }
-                            promoString = ConstructProfileXML(profileName,
+                            profileXml = ConstructProfileXML(profileName,
                                                                 profileDescription,
                                                                 imbnSubInfo.SimIccID,
                                                                 imbnSubInfo.SubscriberID,
@@ -727,7 +727,7 @@ namespace RenbeLia.MBN
                                                                 compression,
                                                                 authprot,
                                                                 IsDefault);
-                            iMbnProfileMgr.CreateConnectionProfile(promoString);
+                            iMbnProfileMgr.CreateConnectionProfile(profileXml);
                         }
                         catch (Exception)
                         {
@@ -848,7 +848,7 @@ namespace RenbeLia.MBN
                 // Connection is attempted only from the DEACTIVATED state with a chosen profile
                 // name. In every other state the method falls through and just refreshes the
                 // lookups, returning 0.
-                if (MbnApi.MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_DEACTIVATED == this.GetConnectionState(out string ProdName, out MbnApi.IMbnConnection connection) && null != connection && connection_profile != string.Empty)
+                if (MbnApi.MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_DEACTIVATED == this.GetConnectionState(out _, out MbnApi.IMbnConnection connection) && null != connection && connection_profile != string.Empty)
                 {
                     try
                     {
@@ -955,7 +955,7 @@ namespace RenbeLia.MBN
             // Disconnect is called only when the connection is currently ACTIVATED. Otherwise 0 is
             // returned with no call made.
             if( valid_adaptor && 
-                MbnApi.MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_ACTIVATED == this.GetConnectionState(out string ProdName, out MbnApi.IMbnConnection connection) && 
+                MbnApi.MBN_ACTIVATION_STATE.MBN_ACTIVATION_STATE_ACTIVATED == this.GetConnectionState(out _, out MbnApi.IMbnConnection connection) && 
                 null != connection)
             {
                 connection.Disconnect(out result);
