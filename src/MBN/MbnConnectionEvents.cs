@@ -62,7 +62,7 @@ namespace RenbeLia.MBN
             {
                 // The HRESULT is computed but not returned; callers only see the generic exception
                 // reason.
-                int hr = Marshal.GetHRForException(e);
+                Marshal.GetHRForException(e);
                 enumRe = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
             }
             return ((int)enumRe);

@@ -69,7 +69,7 @@ namespace RenbeLia.MBN
             }
             catch (Exception e)
             {
-                int hr = Marshal.GetHRForException(e);
+                Marshal.GetHRForException(e);
                 _resp.status = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
             }
 

@@ -75,7 +75,7 @@ namespace RenbeLia.MBN
             {
                 // The HRESULT is read here but not returned; callers only see the generic
                 // exception status.
-                int hr = Marshal.GetHRForException(e);
+                Marshal.GetHRForException(e);
                 _resp.status = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
             }
 

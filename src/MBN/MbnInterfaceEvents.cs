@@ -149,7 +149,7 @@ namespace RenbeLia.MBN
             }
             catch(Exception e)
             {
-                int hr = Marshal.GetHRForException(e);
+                Marshal.GetHRForException(e);
                 status = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
             }
 

@@ -95,7 +95,7 @@ namespace RenbeLia.MBN
         {
             lastscan = UInt32.MaxValue;
             datalist = new List<ScanResult>();
-            //2.3.1 always add auto
+            // always add auto
             datalist.Add(new ScanResult(new MBN_PROVIDER(), MBN_REGISTER_MODE.MBN_REGISTER_MODE_AUTOMATIC, ""));
 
             MBN_PROVIDER[] AllProvider = new MBN_PROVIDER[0];

@@ -90,7 +90,6 @@ namespace RenbeLia.MBN
             }
             catch (Exception ex)
             {
-                String ss = ex.Message;
                 Marshal.GetHRForException(ex);
                 _resp.status = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
                 return _resp;
@@ -139,7 +138,6 @@ namespace RenbeLia.MBN
             }
             catch (Exception ex)
             {
-                String ss = ex.Message;
                 Marshal.GetHRForException(ex);
                 _resp.status = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
                 return _resp;
@@ -188,7 +186,6 @@ namespace RenbeLia.MBN
             }
             catch (Exception ex)
             {
-                String ss = ex.Message;
                 Marshal.GetHRForException(ex);
                 _resp.status = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
                 return _resp;

@@ -51,7 +51,7 @@ namespace RenbeLia.MBN
             }
             catch (Exception e)
             {
-                int hr = Marshal.GetHRForException(e);
+                Marshal.GetHRForException(e);
                 enumRe = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
             }
             return ((int)enumRe);

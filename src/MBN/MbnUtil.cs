@@ -194,8 +194,7 @@ namespace RenbeLia.MBN
             }
             catch (Exception e)
             {
-                string s = e.Message;
-                int hr = Marshal.GetHRForException(e);
+                Marshal.GetHRForException(e);
                 enumRe = ENUM_ERROR_REASON.ERR_TRY_CATCH_EXCEPTION;
                 return enumRe;
             }
