@@ -105,7 +105,7 @@ namespace RenbeLia.QMI
             // power remains and the LTE fields are cleared.
             if (result_tlv.type == WCDMA_Signal_Strength_Info_type)
             {
-                result.rxpower =   BitConverter.ToInt32(new byte[4] { result_tlv.data[0], 0xFF, 0xFF, 0xFF }, 0).ToString(); ;
+                result.rxpower =   BitConverter.ToInt32(new byte[4] { result_tlv.data[0], 0xFF, 0xFF, 0xFF }, 0).ToString();
                 result.snr = "";
                 result.rsrp = "";
                 result.rsrq = "";
