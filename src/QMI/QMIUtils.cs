@@ -105,7 +105,7 @@ namespace RenbeLia.QMI
                 // Service 0 selects the control header, which has a one-byte transaction. Every
                 // other service uses the three-byte service header with a two-byte transaction.
                 // The offset i advances by 2 or 3 to match.
-                if(qmi_mux_hdr.service == 0) {//IS_CONTROL_ADDR(qmi_mux_hdr.service)
+                if(qmi_mux_hdr.service == (byte)eQMIService.eQMI_SVC_CONTROL) {//IS_CONTROL_ADDR(qmi_mux_hdr.service)
                     qmi_control_hdr = new qmi_control_hdr_s();
                     if (data.Length < i + QMI_CONTROL_HDR_SIZE) return false;
                     qmi_control_hdr.type = (byte)data.GetValue(i);
