@@ -48,9 +48,6 @@ namespace RenbeLia.QMI
 
         // Version 1.2
         eQMI_SVC_LOC = 0x10,                   //!<  QMI_LOC, Location Service
-        /// <summary>
-        /// The long name for this service is left blank in the comment.
-        /// </summary>
         eQMI_SVC_SAR = 0x11,                   //!<  QMI_SAR, 
         eQMI_SVC_IMS = 0x12,                   //!<  QMI_IMS,  IP Multimedia subsystem Presence Service    
 
